@@ -1,0 +1,7 @@
+namespace AlneDex.Services.Archive
+{
+    public enum SignatureHelperHashType
+    {
+        SHA256
+    }
+}

@@ -1,0 +1,12 @@
+namespace Fenlalio.CommonLibrary.MvcBase.Helpers
+{
+    public class Sentence
+    {
+        public Sentence(string value)
+        {
+            Value = value;
+        }
+
+        public string Value { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Fenlalio.CommonLibrary.MvcLib.StaticContent
+{
+    public interface IStaticContentHelper
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Web.Mvc;
+
+namespace Fenlalio.CommonLibrary.MvcLib.Theming
+{
+    public class FenlalioThemeViewEngine : RazorViewEngine
+    {
+    }
+}
