@@ -126,6 +126,12 @@ namespace AlneDex.Web.Public.Areas.Archive
                 catch { }
         }
 
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (!endResponse)
+                base.Render(writer);
+        }
+
         void FileWithImageResize(string path, string mimeType, string filename, int width, int height)
         {
             string headerValue;
