@@ -1,0 +1,1 @@
+<%@ Application Inherits="AlneDex.Web.Public.MvcApplication" Language="C#" %>
