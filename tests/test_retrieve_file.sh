@@ -30,6 +30,16 @@ test_file_is_sent_as_attachment_with_name_and_mime_type() {
 test_user_photo_is_resized_to_location_size() {
     url=$(archive_photo user.png)
     expect "$(curl -s "$url&IsUserImage=true&Location=Profile" | image_size)" 10x5
+    for key in RetrieveFile.{1..3} RetrieveStaticFile.{1..3}; do
+        cp "$tests/data/photo.png" "$ARCHIVE/$key.png"
+        for i in {1..12}; do
+            curl -s "$SITE/Areas/Archive/${key%.*}.aspx?key=$key.png&IsUserImage=true&Location=Profile" -o "$work/user$i" &
+        done
+        wait
+        for i in {1..12}; do
+            expect "$(image_size < "$work/user$i")" 10x5
+        done
+    done
 }
 
 test_user_photo_is_cropped_to_crop_data() {

@@ -29,7 +29,16 @@ namespace AlneDex.Archive.Client
                 }
 
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
-                File.WriteAllBytes(filePath, content);
+                string tempPath = string.Concat(filePath, ".", Guid.NewGuid().ToString("N"));
+                File.WriteAllBytes(tempPath, content);
+                try
+                {
+                    File.Move(tempPath, filePath);
+                }
+                catch (IOException) when (File.Exists(filePath))
+                {
+                    File.Delete(tempPath);
+                }
                 return true;
             }
         }

@@ -141,7 +141,7 @@ namespace AlneDex.Web.Public.Areas.Archive
             MemoryStream imageResized = null;
             try
             {
-                fileStream = System.IO.File.Open(path, FileMode.Open, FileAccess.Read);
+                fileStream = System.IO.File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
 
                 imageResized = ImageHelper.ResizeImageMantainingAspectRatio(fileStream, width, height);
 
@@ -215,7 +215,7 @@ namespace AlneDex.Web.Public.Areas.Archive
                 int yOrigCrop = Int32.Parse(yCrop);
 
 
-                fileStream = System.IO.File.Open(path, FileMode.Open, FileAccess.Read);
+                fileStream = System.IO.File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                 image = Image.FromStream(fileStream);
 
                 if(yOrigCrop + cropHeight > image.Height)
