@@ -209,10 +209,10 @@ namespace AlneDex.Web.Public.Areas.Archive
 
                     if (x1 != 0 && y1 != 0 && widthStart != 0 && heightStart != 0)
                     {
-                        xCrop = cropData.ToString().Substring(x1 + 4, (y1 - 3) - (x1 + 3));
-                        yCrop = cropData.ToString().Substring(y1 + 4, widthStart - 3 - (y1 + 3));
-                        width = cropData.ToString().Substring(widthStart + 7, heightStart - 3 - (widthStart + 6));
-                        height = cropData.ToString().Substring(heightStart + 8, x2 - 3 - (heightStart + 7));
+                        xCrop = cropData.Substring(x1 + 4, (y1 - 3) - (x1 + 3));
+                        yCrop = cropData.Substring(y1 + 4, widthStart - 3 - (y1 + 3));
+                        width = cropData.Substring(widthStart + 7, heightStart - 3 - (widthStart + 6));
+                        height = cropData.Substring(heightStart + 8, x2 - 3 - (heightStart + 7));
 
                     }
                 }
